@@ -720,13 +720,9 @@ namespace ZenviNo
                         for (int i = 0; i < tolregion.CountObj(); i++)
                         {
                             HRegion region = tolregion.SelectObj(i + 1);
-                            // In these failure branches tolAear is reused as a scratch variable,
-                            // so it ends up holding the last blob's area, or keeps the previous
-                            // run's value when there is no blob. The whole-area output below then
-                            // reports that value.
-                            tolAear = region.Area;
-                            if (are < tolAear)
-                                are = tolAear;
+                            double blobAear = region.Area;
+                            if (are < blobAear)
+                                are = blobAear;
                         }
                         for (int i = 0; i < tolregion.CountObj(); i++)
                         {
@@ -767,9 +763,9 @@ namespace ZenviNo
                         for (int i = 0; i < Cholidregion.CountObj(); i++)
                         {
                             HRegion region = Cholidregion.SelectObj(i + 1);
-                            tolAear = region.Area;
-                            if (arer < tolAear)
-                                arer = tolAear;
+                            double blobAear = region.Area;
+                            if (arer < blobAear)
+                                arer = blobAear;
                         }
                         for (int i = 0; i < Cholidregion.CountObj(); i++)
                         {
@@ -809,9 +805,9 @@ namespace ZenviNo
                         for (int i = 0; i < Cholidregion1.CountObj(); i++)
                         {
                             HRegion region = Cholidregion1.SelectObj(i + 1);
-                            tolAear = region.Area;
-                            if (are < tolAear)
-                                are = tolAear;
+                            double blobAear = region.Area;
+                            if (are < blobAear)
+                                are = blobAear;
                         }
                         for (int i = 0; i < Cholidregion1.CountObj(); i++)
                         {
@@ -871,9 +867,9 @@ namespace ZenviNo
                         for (int i = 0; i < Cholidregion2.CountObj(); i++)
                         {
                             HRegion region = Cholidregion2.SelectObj(i + 1);
-                            tolAear = region.Area;
-                            if (are < tolAear)
-                                are = tolAear;
+                            double blobAear = region.Area;
+                            if (are < blobAear)
+                                are = blobAear;
                         }
                         for (int i = 0; i < Cholidregion2.CountObj(); i++)
                         {
