@@ -38,7 +38,7 @@ namespace ZenviNo
         {
             Instance = this;
             Text = "银胶检测";
-            ClientSize = new Size(1080, 500);
+            ClientSize = new Size(1090, 500);
             Controls.Add(hWindow_Final1);
             linkControls1 = Add("Image link", new LinkControls { DataType = DataType.Image });
             linkControls2 = Add("Pose link", new LinkControls());
@@ -82,10 +82,10 @@ namespace ZenviNo
         /// <summary>Puts a control with its label in the next row of the two columns beside the image.</summary>
         T Add<T>(string label, T control) where T : Control
         {
-            int x = 660 + rows / 16 * 210, y = 10 + rows % 16 * 30;
+            int x = 660 + rows / 16 * 215, y = 10 + rows % 16 * 30;
             rows++;
-            Controls.Add(new Label { Text = label, Location = new Point(x, y + 4), Size = new Size(95, 20) });
-            control.Location = new Point(x + 95, y);
+            Controls.Add(new Label { Text = label, Location = new Point(x, y + 4), Size = new Size(100, 20) });
+            control.Location = new Point(x + 100, y);
             control.Width = 105;
             Controls.Add(control);
             return control;
