@@ -72,8 +72,11 @@ namespace ZenviNo
             btnMask = Add("", new Button { Text = "Mask" });
             btnRun = Add("", new Button { Text = "Run" });
             btnOK = Add("", new Button { Text = "OK" });
-            linkControls1.SelectedIndexChanged += (s, e) => { Module.Linkstring = linkControls1.Text; Module.Getdata(); };
-            linkControls2.SelectedIndexChanged += (s, e) => { Module.Linkstring1 = linkControls2.Text == "" ? null : linkControls2.Text; Module.Getdata(); };
+            // While the form is open the module follows what the links show, also when it clears one itself.
+            linkControls1.TextChanged += (s, e) => { if (Visible) Module.Linkstring = linkControls1.Text; };
+            linkControls2.TextChanged += (s, e) => { if (Visible) Module.Linkstring1 = linkControls2.Text == "" ? null : linkControls2.Text; };
+            linkControls1.SelectionChangeCommitted += (s, e) => { Module.Linkstring = (string)linkControls1.SelectedItem; Module.Getdata(); };
+            linkControls2.SelectionChangeCommitted += (s, e) => { Module.Linkstring1 = (string)linkControls2.SelectedItem; Module.Getdata(); };
             btnMask.Click += (s, e) => Module.Drawregionm();
             btnRun.Click += (s, e) => { SaveTo(); Module.ExeModule(); };
             btnOK.Click += (s, e) => { SaveTo(); Module.DataUp(); DialogResult = DialogResult.OK; };
@@ -93,7 +96,8 @@ namespace ZenviNo
         #endregion
 
         #region 显示
-        /// <summary>On showing: the links offer the job's outputs, then the module shows its image and fills the controls.</summary>
+        /// <summary>On showing: the links offer the job's outputs and show the module's links, then the module shows
+        /// its image and fills the controls.</summary>
         protected override void OnVisibleChanged(EventArgs e)
         {
             base.OnVisibleChanged(e);
@@ -107,8 +111,9 @@ namespace ZenviNo
                     foreach (var name in job.Outputs.Keys)
                         link.Items.Add(name);
             }
-            linkControls1.Text = Module.Linkstring;
-            linkControls2.Text = Module.Linkstring1;
+            string image = Module.Linkstring, pose = Module.Linkstring1;
+            linkControls1.Text = image;
+            linkControls2.Text = pose;
             Module.Getdata();
             Module.LoadFrom();
         }

@@ -176,16 +176,18 @@ namespace ZenviNo.Tests
         {
             var module = Glue(Draw(), new List<XYU> { Pose(150, 100), Pose(1, 1) });
             var form = Show(module);
-            form.linkControls2.SelectedItem = "Locate.Pose";
+            form.linkControls2.Text = "Locate.Pose";
+            module.Getdata();
             Assert.Equal(150, module.point1.Point.X);
             job.Outputs["Locate.Pose"] = Pose(160, 110);
             module.Getdata();
             Assert.Equal(new[] { 160.0, 110 }, new[] { module.point1.Point.X, module.point1.Point.Y });
 
-            form.linkControls2.Items.Add("Gone");
-            form.linkControls2.SelectedItem = "Gone";
+            form.linkControls2.Text = "Gone";
+            module.Getdata();
             Assert.Contains("Link module not found", messages.ToString());
             Assert.Equal("", form.linkControls2.Text);
+            Assert.Null(module.Linkstring1);
         }
 
         [Fact]
