@@ -204,11 +204,15 @@ namespace HalconDotNet
                 bitmap.Save(stream, ImageFormat.Jpeg);
         }
 
-        internal Bitmap ToBitmap()
+        internal Bitmap ToBitmap() =>
+            ToBitmap(Gray.Select(g => unchecked((int)0xff000000) | g << 16 | g << 8 | g).ToArray(), Width, Height);
+
+        /// <summary>A bitmap of the given ARGB pixels, row by row.</summary>
+        internal static Bitmap ToBitmap(int[] argb, int width, int height)
         {
-            var bitmap = new Bitmap(Width, Height, PixelFormat.Format32bppArgb);
-            var data = bitmap.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
-            Marshal.Copy(Gray.Select(g => unchecked((int)0xff000000) | g << 16 | g << 8 | g).ToArray(), 0, data.Scan0, Gray.Length);
+            var bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb);
+            var data = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+            Marshal.Copy(argb, 0, data.Scan0, argb.Length);
             bitmap.UnlockBits(data);
             return bitmap;
         }

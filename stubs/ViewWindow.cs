@@ -5,9 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using System.Drawing.Imaging;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using HalconDotNet;
@@ -195,11 +193,7 @@ namespace ViewWindow.Forms
                     int r = HRegion.Row(k), c = HRegion.Col(k);
                     if (r >= 0 && r < h && c >= 0 && c < w) argb[r * w + c] = layer.Item2.ToArgb();
                 }
-            var bitmap = new Bitmap(w, h, PixelFormat.Format32bppArgb);
-            var data = bitmap.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
-            Marshal.Copy(argb, 0, data.Scan0, argb.Length);
-            bitmap.UnlockBits(data);
-            return bitmap;
+            return HImage.ToBitmap(argb, w, h);
         }
     }
 }
