@@ -62,8 +62,8 @@ namespace ZenviNo
 
         internal HTuple H_Col = 0;
         internal HTuple H_Row = 0;
-		private    HTuple heigh = new HTuple();
-        private    HTuple with = new HTuple();
+		private    HTuple heigh = new HTuple(0);
+        private    HTuple with = new HTuple(0);
         private    HTuple radiu = new HTuple();
         int w = 0, h = 0;
         internal string Linkstring = null;
@@ -256,7 +256,7 @@ namespace ZenviNo
                         catch
                         {
                             L_result1 = (XYU)sender1;
-                            L_result0.Add(L_result1);
+                            L_result0 = new List<XYU> { L_result1 };
                             point1.Point.X = L_result1.Point.X;
                             point1.Point.Y = L_result1.Point.Y;
                             point1.U = L_result1.U;
@@ -354,14 +354,14 @@ namespace ZenviNo
                     default:
                         break;
                 }
-                HTuple row134, col134, phi134, length1134;
+                HTuple row134 = 0, col134 = 0, phi134 = 0, length1134 = 0;
                 HTuple row234 = 0, col234 = 0, phi234 = 0, length1234 = 0;
                 // A nonzero X of the located position is taken as "a position exists". The stored
                 // ROI is then moved by the rigid transform from the taught pose to the current
                 // pose. This needs templatePose[0] to have been set by DataUp. The two corners are
                 // transformed separately, so under rotation the result stays axis-aligned and does
-                // not rotate with the part.
-                if (point1.Point.X != 0)
+                // not rotate with the part. With no ROI yet, the default rectangle is made below.
+                if (point1.Point.X != 0 && L_regions.Count != 0)
                 {
                     HTuple VectorToRigid1;
                     HOperatorSet.VectorAngleToRigid(templatePose[0].Point.X, templatePose[0].Point.Y, templatePose[0].U, point1.Point.X, point1.Point.Y, point1.U, out VectorToRigid1);
@@ -378,15 +378,13 @@ namespace ZenviNo
                     length1134 = res_x_rslt;
                     phi134 = res_Y_rslt;
                 }
-                else
+                else if (L_regions.Count != 0)
                 {
                     row134 = L_regions[0].getModelData()[0];
                     col134 = L_regions[0].getModelData()[1];
                     length1134 = L_regions[0].getModelData()[2];
                     phi134 = L_regions[0].getModelData()[3];
                 }
-                // L_regions[0] has already been read above, so an empty list throws before it
-                // reaches this branch.
                 if (L_regions.Count == 0)
                 {
                     UI_AGcheck.Instance.hWindow_Final1.viewWindow.genRect1(50, 50, 400, 400, ref L_regions);
@@ -432,8 +430,9 @@ namespace ZenviNo
                 final_region = UI_AGcheck.Instance.hWindow_Final1.SetROI(final_region);
 
             }
-            catch
+            catch (Exception Ex)
             {
+                Log.SaveError(Ex);
             }
         }
         public override bool Clearmemory()
@@ -583,6 +582,7 @@ namespace ZenviNo
                             break;
                     }
                     base.AddOutPutParam("模块运行状态", DataType.Bool.ToString(), false);
+                    RunStatic = false;
                     return false;
                 }
                 intputImage.GetImageSize(out w, out h);
@@ -631,6 +631,7 @@ namespace ZenviNo
                         default:
                             break;
                     }
+                    RunStatic = false;
                     return false;
                 }
                 // The top band covers rows from row2 - topdistance to row2, and the bottom band
@@ -649,9 +650,9 @@ namespace ZenviNo
                     outRectangle1 = outRectangle1.Difference(final_region);
                     outRectangle2 = outRectangle2.Difference(final_region);
                     outRectangle3 = outRectangle3.Difference(final_region);
-                    if (outRectangle4 != null)
+                    if (Topcheck)
                         outRectangle4 = outRectangle4.Difference(final_region);
-                    if (outRectangle5 != null)
+                    if (Downcheck)
                         outRectangle5 = outRectangle5.Difference(final_region);
                     toltRectangle = toltRectangle.Difference(final_region);
                 }
@@ -995,7 +996,6 @@ namespace ZenviNo
                             for (int i = 0; i < temprengion.Count; i++)
                             {
                                 GetImageWindowControl().hwc_imageWindow.DispObj(temprengion[i], "red");
-                                base.AddOutPutParam("胶体缺陷", DataType.Image.ToString(), temprengion[i]);
                             }
                         }
                     }
@@ -1032,6 +1032,8 @@ namespace ZenviNo
         {
             try
             {
+                // This run's image, before a later inspection replaces the field.
+                HImage image = intputImage;
 
                 string proName = string.Empty;
                 string userName = string.Empty;
@@ -1097,17 +1099,15 @@ namespace ZenviNo
                     Directory.CreateDirectory(ResResFileplacethNG);
                 }
                 // The original image is written only for passing runs. Failing runs hand both the
-                // original and result paths, joined by '^', to the AgLine callback. The image
-                // field is read when this task runs, so a later inspection may already have
-                // replaced it.
+                // original and result paths, joined by '^', to the AgLine callback.
                 Task.Run(() =>
                 {
                     //保存原图
-                    if ((intputImage != null) && intputImage.IsInitialized())
+                    if ((image != null) && image.IsInitialized())
                     {
                         if (Runstate)
                         {
-                            intputImage.WriteImage("jpg", 0, OriginFileplacethOK + "\\" + Imgindex + ".jpg");
+                            image.WriteImage("jpg", 0, OriginFileplacethOK + "\\" + Imgindex + ".jpg");
                         }
                         else
                         {

@@ -87,11 +87,13 @@ namespace HalconDotNet
             Parts = new List<HashSet<long>> { part };
         }
 
-        /// <summary>Each region less the other; an uninitialized object holds no region.</summary>
+        /// <summary>Each region less the other; like any operator, it refuses an uninitialized input.</summary>
         public HRegion Difference(HRegion sub)
         {
+            if (Parts == null || sub.Parts == null)
+                throw new InvalidOperationException("Uninitialized iconic object");
             var cut = sub.Union();
-            return new HRegion((Parts ?? new List<HashSet<long>>()).Select(p => new HashSet<long>(p.Where(k => !cut.Contains(k)))));
+            return new HRegion(Parts.Select(p => new HashSet<long>(p.Where(k => !cut.Contains(k)))));
         }
 
         /// <summary>The 8-connected components of the union of all regions.</summary>

@@ -116,6 +116,7 @@ namespace ZenviNo.Tests
             Assert.False(module.ExeModule());
             Assert.Contains("Breaking of glue/splattering", messages.ToString());
             Assert.IsType<HRegion>(Out(module, "胶体缺陷"));
+            Assert.Equal(module.temprengion.Count, module.OutPuts.Count(o => o.Item1 == "胶体缺陷"));
             Assert.Equal(false, Out(module, "模块运行状态"));
         }
 
@@ -146,9 +147,11 @@ namespace ZenviNo.Tests
             Assert.Equal(false, Out(module, "模块运行状态"));
 
             module = Glue(Draw());
+            Assert.True(module.ExeModule());
             module.topdistance = 145;
             Assert.False(module.ExeModule());
             Assert.Contains("Detection area exceeded", messages.ToString());
+            Assert.False(module.RunStatic);
         }
 
         [Fact]
