@@ -31,23 +31,23 @@ namespace ZenviNo
         [NonSerialized]
         Cthread unitCell;
         [NonSerialized]
-        HImage intputImage;
+        HImage inputImage;
 
         [NonSerialized]
-        HImage tempputImage;
+        HImage bandImage;
         [NonSerialized]
-        HImage tempputImage1;
+        HImage bandImage1;
         [NonSerialized]
-        HImage tempputImage2;
+        HImage bandImage2;
         [NonSerialized]
-        HImage tempputImage3;
+        HImage bandImage3;
         [NonSerialized]
-        HImage tempputImage4;
+        HImage bandImage4;
         [NonSerialized]
         HImage tolImage;
         #endregion
         #region Private Variables
-        static Thread ttt;
+        static Thread saveThread;
 
         internal double topdistance = 100;
         internal double downdistance = 100;
@@ -70,9 +70,9 @@ namespace ZenviNo
         internal string Linkstring1 = null;
 
         [NonSerialized]
-        private Object sender=new Object();
+        private Object linkedImage=new Object();
         [NonSerialized]
-        private Object sender1=new Object();
+        private Object linkedPose=new Object();
         internal List<XYU> L_result0 = new List<XYU>();
         internal XYU L_result1 = new XYU();
         internal RegionType searchRegionType = new RegionType();
@@ -149,7 +149,7 @@ namespace ZenviNo
 
 
         [NonSerialized]
-        HRegion toltRectangle = new HRegion();
+        HRegion tolRectangle = new HRegion();
         [NonSerialized]
         HRegion outRectangle1 = new HRegion();
         [NonSerialized]
@@ -209,17 +209,17 @@ namespace ZenviNo
                 {
                     Linkstring = Machine.TranslationStr(Linkstring);
                     DataType tt = UI_AGcheck.Instance.linkControls1.DataType;
-                    sender = unitCell.GeOutPutParamByName(Linkstring, tt);
+                    linkedImage = unitCell.GeOutPutParamByName(Linkstring, tt);
 
-                    intputImage = (HImage)sender;
+                    inputImage = (HImage)linkedImage;
                 }
                 if (null != Linkstring1)
                 {
                     Linkstring1 = Machine.TranslationStr(Linkstring1);
                     DataType tt = UI_AGcheck.Instance.linkControls2.DataType;
 
-                    sender1 = unitCell.GeOutPutParamByName(Linkstring1, tt);
-                    if (sender1 == null)
+                    linkedPose = unitCell.GeOutPutParamByName(Linkstring1, tt);
+                    if (linkedPose == null)
                     {
                         switch (Machine.language)
                         {
@@ -245,7 +245,7 @@ namespace ZenviNo
                             // The linked output may be a list of poses or a single pose. When the
                             // cast to a list fails, it falls back to one XYU. Only the first pose
                             // is used.
-                            L_result0 = (List<XYU>)sender1;
+                            L_result0 = (List<XYU>)linkedPose;
                             if (L_result0.Count > 0)
                             {
                                 point1.Point.X = L_result0[0].Point.X;
@@ -255,7 +255,7 @@ namespace ZenviNo
                         }
                         catch
                         {
-                            L_result1 = (XYU)sender1;
+                            L_result1 = (XYU)linkedPose;
                             L_result0 = new List<XYU> { L_result1 };
                             point1.Point.X = L_result1.Point.X;
                             point1.Point.Y = L_result1.Point.Y;
@@ -265,12 +265,12 @@ namespace ZenviNo
 
                 }
 
-                if (null != intputImage)
+                if (null != inputImage)
                 {
                     if (UI_AGcheck.Instance.Visible)
                     {
                         if (unitCell.jobName == Cthread.FindJobByName(UI_Tool.M_instance.jobView.SelectedNode.Text).jobName)
-                            UI_AGcheck.Instance.hWindow_Final1.HobjectToHimage(intputImage);
+                            UI_AGcheck.Instance.hWindow_Final1.HobjectToHimage(inputImage);
                     }
                 }
 
@@ -515,8 +515,8 @@ namespace ZenviNo
                     Cholidregion3 = new HRegion();
                 if (Cholidregion4 == null)
                     Cholidregion4 = new HRegion();
-                if (toltRectangle == null)
-                    toltRectangle = new HRegion();
+                if (tolRectangle == null)
+                    tolRectangle = new HRegion();
                 if (outRectangle1 == null)
                     outRectangle1 = new HRegion();
                 if (outRectangle2 == null)
@@ -565,7 +565,7 @@ namespace ZenviNo
                     length12 = L_regions[0].getModelData()[2];
                     phi2 = L_regions[0].getModelData()[3];
                 }
-                if (null == intputImage)
+                if (null == inputImage)
                 {
                     switch (Machine.language)
                     {
@@ -585,13 +585,13 @@ namespace ZenviNo
                     RunStatic = false;
                     return false;
                 }
-                intputImage.GetImageSize(out w, out h);
+                inputImage.GetImageSize(out w, out h);
                 // The values come from the ROI's model data in the order row1, col1, row2, col2.
                 // The names length12 and phi2 are the bottom row and the right column. The full
                 // band reaches topdistance rows above the ROI and downdistance rows below it. For
                 // example, with a ROI spanning rows 200 to 300 and both distances at 100, the band
                 // spans rows 100 to 400.
-                toltRectangle.GenRectangle1(row2 - topdistance, col2, length12 + downdistance, phi2);
+                tolRectangle.GenRectangle1(row2 - topdistance, col2, length12 + downdistance, phi2);
                 outRectangle1.GenRectangle1(row2, col2, length12, phi2);
                 // This range check uses only the row bounds, row2 - topdistance - 10 and length12
                 // + downdistance + 10, compared against 0 and the image height. The column bounds
@@ -654,28 +654,28 @@ namespace ZenviNo
                         outRectangle4 = outRectangle4.Difference(final_region);
                     if (Downcheck)
                         outRectangle5 = outRectangle5.Difference(final_region);
-                    toltRectangle = toltRectangle.Difference(final_region);
+                    tolRectangle = tolRectangle.Difference(final_region);
                 }
-                tempputImage = intputImage.ReduceDomain(outRectangle1);
-                tempputImage1 = intputImage.ReduceDomain(outRectangle2);
-                tempputImage2 = intputImage.ReduceDomain(outRectangle3);
+                bandImage = inputImage.ReduceDomain(outRectangle1);
+                bandImage1 = inputImage.ReduceDomain(outRectangle2);
+                bandImage2 = inputImage.ReduceDomain(outRectangle3);
                 if (Topcheck)
-                    tempputImage3 = intputImage.ReduceDomain(outRectangle4);
+                    bandImage3 = inputImage.ReduceDomain(outRectangle4);
                 if (Downcheck)
-                    tempputImage4 = intputImage.ReduceDomain(outRectangle5);
-                tolImage = intputImage.ReduceDomain(toltRectangle);
+                    bandImage4 = inputImage.ReduceDomain(outRectangle5);
+                tolImage = inputImage.ReduceDomain(tolRectangle);
 
                 checkregion = new HRegion();
-                if (tempputImage != null && tempputImage.IsInitialized())
+                if (bandImage != null && bandImage.IsInitialized())
                 {
-                    threshold = tempputImage.Threshold(Minthron, Maxthron);
-                    threshold1 = tempputImage1.Threshold(Minthron, Maxthron);
-                    threshold2 = tempputImage2.Threshold(Minthron, Maxthron);
+                    threshold = bandImage.Threshold(Minthron, Maxthron);
+                    threshold1 = bandImage1.Threshold(Minthron, Maxthron);
+                    threshold2 = bandImage2.Threshold(Minthron, Maxthron);
                     tolthreshold = tolImage.Threshold(Minthron, Maxthron);
                     if (Topcheck)
-                        threshold3 = tempputImage3.Threshold(Minthron, Maxthron);
+                        threshold3 = bandImage3.Threshold(Minthron, Maxthron);
                     if (Downcheck)
-                        threshold4 = tempputImage4.Threshold(Minthron, Maxthron);
+                        threshold4 = bandImage4.Threshold(Minthron, Maxthron);
                     tolthreshold = tolthreshold.Connection();
                     threshold = threshold.Connection();
                     threshold1 = threshold1.Connection();
@@ -1003,14 +1003,14 @@ namespace ZenviNo
 
                 // Only one save thread runs at a time. While the previous save is still working,
                 // this run's image is not saved at all.
-                if(ttt==null|| (!ttt.IsAlive))
+                if(saveThread==null|| (!saveThread.IsAlive))
                 {
                     
                     if (iSaveImage)
                     {
-                        ttt = new Thread(() => SaveImg(Runstate));
-                        ttt.IsBackground = true;
-                        ttt.Start();
+                        saveThread = new Thread(() => SaveImg(Runstate));
+                        saveThread.IsBackground = true;
+                        saveThread.Start();
                     }
                 }
 
@@ -1033,7 +1033,7 @@ namespace ZenviNo
             try
             {
                 // This run's image, before a later inspection replaces the field.
-                HImage image = intputImage;
+                HImage image = inputImage;
 
                 string proName = string.Empty;
                 string userName = string.Empty;
