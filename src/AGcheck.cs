@@ -354,8 +354,7 @@ namespace ZenviNo
                     default:
                         break;
                 }
-                HTuple row134 = 0, col134 = 0, phi134 = 0, length1134 = 0;
-                HTuple row234 = 0, col234 = 0, phi234 = 0, length1234 = 0;
+                HTuple row1 = 0, col1 = 0, row2 = 0, col2 = 0;
                 // A nonzero X of the located position is taken as "a position exists". The stored
                 // ROI is then moved by the rigid transform from the taught pose to the current
                 // pose. This needs templatePose[0] to have been set by DataUp. The two corners are
@@ -373,17 +372,17 @@ namespace ZenviNo
                     HTuple res_Y_rslt;
                     HOperatorSet.AffineTransPixel(VectorToRigid1, L_regions[0].getModelData()[2], L_regions[0].getModelData()[3], out res_x_rslt, out res_Y_rslt);
 
-                    row134 = origin_x_rslt;
-                    col134 = origin_Y_rslt;
-                    length1134 = res_x_rslt;
-                    phi134 = res_Y_rslt;
+                    row1 = origin_x_rslt;
+                    col1 = origin_Y_rslt;
+                    row2 = res_x_rslt;
+                    col2 = res_Y_rslt;
                 }
                 else if (L_regions.Count != 0)
                 {
-                    row134 = L_regions[0].getModelData()[0];
-                    col134 = L_regions[0].getModelData()[1];
-                    length1134 = L_regions[0].getModelData()[2];
-                    phi134 = L_regions[0].getModelData()[3];
+                    row1 = L_regions[0].getModelData()[0];
+                    col1 = L_regions[0].getModelData()[1];
+                    row2 = L_regions[0].getModelData()[2];
+                    col2 = L_regions[0].getModelData()[3];
                 }
                 if (L_regions.Count == 0)
                 {
@@ -392,7 +391,7 @@ namespace ZenviNo
                 else
                 {
                     L_regions.Clear();
-                    UI_AGcheck.Instance.hWindow_Final1.viewWindow.genRect1(row134, col134, length1134, phi134, ref L_regions);
+                    UI_AGcheck.Instance.hWindow_Final1.viewWindow.genRect1(row1, col1, row2, col2, ref L_regions);
                 }
 
                 UI_AGcheck.Instance.regions = L_regions;
@@ -537,9 +536,7 @@ namespace ZenviNo
                 {
                     temprengion.Clear();
                 }
-               HTuple row2 = 0, col2 = 0, phi2 = 0, length12 = 0;
-                double Dis_x=0;
-                double Dis_y=0;
+               HTuple row1 = 0, col1 = 0, row2 = 0, col2 = 0;
 
                 // This uses the same pose following as LoadFrom. Each run recomputes from the
                 // taught ROI and never from a previously moved one.
@@ -553,17 +550,17 @@ namespace ZenviNo
                     HTuple res_Y_rslt;
                     HOperatorSet.AffineTransPixel(VectorToRigid1, L_regions[0].getModelData()[2], L_regions[0].getModelData()[3], out res_x_rslt, out res_Y_rslt);
 
-                    row2 = origin_x_rslt;
-                    col2 = origin_Y_rslt;
-                    length12 = res_x_rslt;
-                    phi2 = res_Y_rslt;
+                    row1 = origin_x_rslt;
+                    col1 = origin_Y_rslt;
+                    row2 = res_x_rslt;
+                    col2 = res_Y_rslt;
                 }
                 else
                 {
-                    row2 = L_regions[0].getModelData()[0];
-                    col2 = L_regions[0].getModelData()[1];
-                    length12 = L_regions[0].getModelData()[2];
-                    phi2 = L_regions[0].getModelData()[3];
+                    row1 = L_regions[0].getModelData()[0];
+                    col1 = L_regions[0].getModelData()[1];
+                    row2 = L_regions[0].getModelData()[2];
+                    col2 = L_regions[0].getModelData()[3];
                 }
                 if (null == inputImage)
                 {
@@ -587,17 +584,16 @@ namespace ZenviNo
                 }
                 inputImage.GetImageSize(out w, out h);
                 // The values come from the ROI's model data in the order row1, col1, row2, col2.
-                // The names length12 and phi2 are the bottom row and the right column. The full
-                // band reaches topdistance rows above the ROI and downdistance rows below it. For
-                // example, with a ROI spanning rows 200 to 300 and both distances at 100, the band
-                // spans rows 100 to 400.
-                tolRectangle.GenRectangle1(row2 - topdistance, col2, length12 + downdistance, phi2);
-                outRectangle1.GenRectangle1(row2, col2, length12, phi2);
-                // This range check uses only the row bounds, row2 - topdistance - 10 and length12
+                // The full band reaches topdistance rows above the ROI and downdistance rows below
+                // it. For example, with a ROI spanning rows 200 to 300 and both distances at 100,
+                // the band spans rows 100 to 400.
+                tolRectangle.GenRectangle1(row1 - topdistance, col1, row2 + downdistance, col2);
+                outRectangle1.GenRectangle1(row1, col1, row2, col2);
+                // This range check uses only the row bounds, row1 - topdistance - 10 and row2
                 // + downdistance + 10, compared against 0 and the image height. The column bounds
                 // are never checked. The 10-pixel margin matches the height of the overflow bands
                 // built below. This exit returns false without adding the run-state output.
-                if ((row2 - topdistance - 10) < 0 || (length12 + downdistance + 10) > h)
+                if ((row1 - topdistance - 10) < 0 || (row2 + downdistance + 10) > h)
                 {
                     if (UI_AGcheck.Instance.Visible)
                     {
@@ -634,15 +630,15 @@ namespace ZenviNo
                     RunStatic = false;
                     return false;
                 }
-                // The top band covers rows from row2 - topdistance to row2, and the bottom band
-                // covers rows from length12 to length12 + downdistance. Together with
+                // The top band covers rows from row1 - topdistance to row1, and the bottom band
+                // covers rows from row2 to row2 + downdistance. Together with
                 // outRectangle1 they tile the full band built on the line above.
-                outRectangle2.GenRectangle1(row2 - topdistance, col2, row2, phi2);
-                outRectangle3.GenRectangle1(length12, col2, length12 + downdistance, phi2);
+                outRectangle2.GenRectangle1(row1 - topdistance, col1, row1, col2);
+                outRectangle3.GenRectangle1(row2, col1, row2 + downdistance, col2);
                 if (Topcheck)
-                    outRectangle4.GenRectangle1(row2 - topdistance - 10, col2, row2 - topdistance, phi2);
+                    outRectangle4.GenRectangle1(row1 - topdistance - 10, col1, row1 - topdistance, col2);
                 if (Downcheck)
-                    outRectangle5.GenRectangle1(length12 + downdistance, col2, length12 + downdistance + 10, phi2);
+                    outRectangle5.GenRectangle1(row2 + downdistance, col1, row2 + downdistance + 10, col2);
                 // The mask drawn in Drawregionm is cut out of every band before thresholding, so
                 // nothing inside it can raise a defect.
                 if (final_region != null && final_region.IsInitialized() && final_region.Area.Length > 0)
