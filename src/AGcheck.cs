@@ -1073,7 +1073,7 @@ namespace ZenviNo
                 }
                 // The folder name follows the culture's long date format, so it changes with the
                 // machine's locale settings.
-                string date = DateTime.Now.ToLongDateString().ToString();
+                string date = DateTime.Now.ToLongDateString();
                 string OriginFileplacethOK = Path.Combine(imageSavePath, date, proName, userName, "Origin", "OK");
                 string OriginFileplacethNG = Path.Combine(imageSavePath, date, proName, userName, "Origin", "NG");
                 string ResResFileplacethOK = Path.Combine(imageSavePath, date, proName, userName, "Result", "OK");
@@ -1139,7 +1139,6 @@ namespace ZenviNo
                     var creationTimeTemp = info.CreationTime;
                     // Age is measured from the directory's creation time, in whole days, truncated
                     // toward zero.
-                    var diff = (now - creationTimeTemp).Days;
                     switch (savetype)
                     {
                         case savetype.day:
@@ -1202,9 +1201,7 @@ namespace ZenviNo
                 Operatname = "银胶AOI";
             try
             {
-                var moudeldata = new MoudelJson("Moudel.json");
-
-                var TypeName = "AgCheck";
+                new MoudelJson("Moudel.json");
             }
             catch (Exception ex)
             {
